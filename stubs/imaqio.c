@@ -130,6 +130,20 @@ static struct board *board_of(int32_t sessionID)
     return NULL;
 }
 
+/*
+ * Finds the board open under sessionID: BAD_SESSION where there is none, else PARAMETER_OUT_OF_RANGE
+ * where the line, or another argument that the caller checked (valid), is out of range, else GOOD.
+ */
+static int32_t find_line(int32_t sessionID, int32_t type, int32_t line, int valid, struct board **b)
+{
+    *b = board_of(sessionID);
+    if (!*b)
+    {
+        return BAD_SESSION;
+    }
+    return line_ok(type, line) && valid ? GOOD : PARAMETER_OUT_OF_RANGE;
+}
+
 int32_t imaqIOOpen(const char *deviceName, int32_t *sessionID)
 {
     if (!deviceName)
@@ -178,32 +192,24 @@ int32_t imaqIOClose(int32_t sessionID)
 
 int32_t imaqIORead(int32_t sessionID, int32_t signalType, int32_t signalNumber, int32_t *signalValue)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_line(sessionID, signalType, signalNumber, 1, &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        *signalValue = b->level[signalType][signalNumber];
     }
-    if (!line_ok(signalType, signalNumber))
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    *signalValue = b->level[signalType][signalNumber];
-    return GOOD;
+    return status;
 }
 
 int32_t imaqIODrive(int32_t sessionID, int32_t signalType, int32_t signalNumber, int32_t signalValue)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_line(sessionID, signalType, signalNumber, is_level(signalValue), &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        set_level(b, signalType, signalNumber, signalValue);
     }
-    if (!line_ok(signalType, signalNumber) || !is_level(signalValue))
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    set_level(b, signalType, signalNumber, signalValue);
-    return GOOD;
+    return status;
 }
 
 int32_t imaqIOPulseCreate(int32_t sessionID,
@@ -413,32 +419,24 @@ int32_t imaqIOGetErrorTextVB(int32_t errorCode, uint16_t **errorMessage)
 
 int32_t imaqIOSetShutdownState(int32_t sessionID, int32_t signalType, int32_t signalNumber, int32_t value)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_line(sessionID, signalType, signalNumber, is_level(value), &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        b->shutdown_level[signalType][signalNumber] = value;
     }
-    if (!line_ok(signalType, signalNumber) || !is_level(value))
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    b->shutdown_level[signalType][signalNumber] = value;
-    return GOOD;
+    return status;
 }
 
 int32_t imaqIOGetShutdownState(int32_t sessionID, int32_t signalType, int32_t signalNumber, int32_t *value)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_line(sessionID, signalType, signalNumber, 1, &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        *value = b->shutdown_level[signalType][signalNumber];
     }
-    if (!line_ok(signalType, signalNumber))
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    *value = b->shutdown_level[signalType][signalNumber];
-    return GOOD;
+    return status;
 }
 
 int32_t imaqIOEnableShutdown(int32_t sessionID, int32_t enableShutdown)
@@ -465,55 +463,42 @@ int32_t imaqIOQueryShutdown(int32_t sessionID, int32_t *shutdownEnabled)
 
 int32_t imaqIOChangeDetectConfigure(int32_t sessionID, int32_t triggerType, int32_t triggerNumber, int32_t detectMode, int32_t filter)
 {
-    struct board *b = board_of(sessionID);
+    struct board *b;
+    int32_t status = find_line(sessionID, triggerType, triggerNumber, in_range(detectMode, ANY_EDGE, FALLING_EDGE), &b);
     (void)filter;
-    if (!b)
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        b->detect_mode[triggerType][triggerNumber] = detectMode;
+        b->changed[triggerType][triggerNumber] = 0;
     }
-    if (!line_ok(triggerType, triggerNumber) || !in_range(detectMode, ANY_EDGE, FALLING_EDGE))
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    b->detect_mode[triggerType][triggerNumber] = detectMode;
-    b->changed[triggerType][triggerNumber] = 0;
-    return GOOD;
+    return status;
 }
 
-/* The change flag of a configured line, or NULL. */
-static int32_t *change_flag(struct board *b, int32_t type, int32_t line)
+/* find_line for a line whose change detection is configured. */
+static int32_t find_detect_line(int32_t sessionID, int32_t type, int32_t line, struct board **b)
 {
-    return line_ok(type, line) && b->detect_mode[type][line] != NOT_CONFIGURED ? &b->changed[type][line] : NULL;
+    int32_t status = find_line(sessionID, type, line, 1, b);
+    return status == GOOD && (*b)->detect_mode[type][line] == NOT_CONFIGURED ? PARAMETER_OUT_OF_RANGE : status;
 }
 
 int32_t imaqIOChangeDetectQuery(int32_t sessionID, int32_t triggerType, int32_t triggerNumber, int32_t *changed)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_detect_line(sessionID, triggerType, triggerNumber, &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        *changed = b->changed[triggerType][triggerNumber];
     }
-    int32_t *flag = change_flag(b, triggerType, triggerNumber);
-    if (!flag)
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    *changed = *flag;
-    return GOOD;
+    return status;
 }
 
 int32_t imaqIOChangeDetectReset(int32_t sessionID, int32_t triggerType, int32_t triggerNumber)
 {
-    struct board *b = board_of(sessionID);
-    if (!b)
+    struct board *b;
+    int32_t status = find_detect_line(sessionID, triggerType, triggerNumber, &b);
+    if (status == GOOD)
     {
-        return BAD_SESSION;
+        b->changed[triggerType][triggerNumber] = 0;
     }
-    int32_t *flag = change_flag(b, triggerType, triggerNumber);
-    if (!flag)
-    {
-        return PARAMETER_OUT_OF_RANGE;
-    }
-    *flag = 0;
-    return GOOD;
+    return status;
 }
